@@ -1,0 +1,140 @@
+using System.IO;
+
+internal sealed class HexStreamCodec
+{
+    
+    public HexStreamCodec()
+    {
+    }
+    
+    /// <summary>
+    /// Keeps the high nibble of each input byte and packs two into one output byte. Example: 0xA3,
+    /// 0x5F become 0xA5.
+    /// </summary>
+    internal static void PackNibbles(Stream source, Stream destination, int bufferSize, bool disposeSource)
+    {
+        byte[] input = new byte[bufferSize];
+        byte[] output = new byte[(bufferSize / 2)];
+        int read;
+        do
+        {
+            // A read shorter than the buffer ends the loop, so a stream that returns partial reads
+            // early is cut short.
+            read = source.Read(input, 0, bufferSize);
+            
+            // With an odd count the last byte has no partner and is dropped.
+            for (
+            int index = 0; (index < (read - 1)); index = (index + 2))
+            {
+                output[(index >> 1)] = ((byte)(((input[index] & 240) | ((input[(index + 1)] & 240) >> 4))));
+            }
+            destination.Write(output, 0, (read / 2));
+        }
+        while ((read == bufferSize));
+        if (disposeSource)
+        {
+            source.Dispose();
+        }
+    }
+    
+    internal static MemoryStream PackBytes(byte[] data)
+    {
+        MemoryStream source = new MemoryStream(data);
+        return HexStreamCodec.PackStream(source, 512, true);
+    }
+    
+    internal static MemoryStream PackStream(Stream source, int bufferSize, bool disposeSource)
+    {
+        // The capacity hint is half the remaining length; reading starts from the current
+        // position, not the start.
+        MemoryStream result = new MemoryStream(((int)(((source.Length - source.Position) 
+                            / 2L))));
+        HexStreamCodec.PackNibbles(source, result, bufferSize, disposeSource);
+        // Rewound so the caller can read the result at once.
+        result.Seek(0L, SeekOrigin.Begin);
+        return result;
+    }
+    
+    internal static MemoryStream DecodeBytes(byte[] data, int count, p.ChannelMixMode mode, out uint header)
+    {
+        MemoryStream source = new MemoryStream(data);
+        return HexStreamCodec.DecodeStream(source, count, true, mode, out header);
+    }
+    
+    internal static MemoryStream DecodeNibbleBytes(byte[] data, int count, p.ChannelMixMode mode, out uint header)
+    {
+        MemoryStream source = new MemoryStream(data);
+        return HexStreamCodec.DecodeNibbleStream(source, count, true, mode, out header);
+    }
+    
+    internal static MemoryStream DecodeStream(Stream source, int count, bool disposeSource, p.ChannelMixMode mode, out uint header)
+    {
+        try
+        {
+            p reader = new p(source);
+            header = reader.io();
+            MemoryStream result = new MemoryStream(((int)(reader.iq())));
+            int[] values = null;
+            int read;
+            do
+            {
+                read = reader.il(count, ref values, mode);
+                
+                for (
+                int index = 0; (index < read); index++)
+                {
+                    // Only the top 8 bits of each decoded value are kept.
+                    result.WriteByte(((byte)((values[index] >> 24))));
+                }
+            }
+            while ((read == count));
+            result.Seek(0L, SeekOrigin.Begin);
+            return result;
+        }
+        finally
+        {
+            // The source is disposed even when decoding throws.
+            if (disposeSource)
+            {
+                source.Dispose();
+            }
+        }
+    }
+    
+    internal static MemoryStream DecodeNibbleStream(Stream source, int count, bool disposeSource, p.ChannelMixMode mode, out uint header)
+    {
+        try
+        {
+            p reader = new p(source);
+            header = reader.io();
+            MemoryStream result = new MemoryStream((((int)(reader.iq())) / 2));
+            int[] values = null;
+            int read;
+            do
+            {
+                read = reader.il(count, ref values, mode);
+                
+                for (
+                int index = 0; (index < read); index = (index + 2))
+                {
+                    // Takes the top nibble of two successive values to form one byte; an odd read
+                    // count would read past the values filled this round.
+                    result.WriteByte(((byte)((((byte)(((values[index] >> 24) 
+                                    & 240))) | ((byte)(((values[(index + 1)] 
+                                    >> 28) 
+                                    & 15)))))));
+                }
+            }
+            while ((read == count));
+            result.Seek(0L, SeekOrigin.Begin);
+            return result;
+        }
+        finally
+        {
+            if (disposeSource)
+            {
+                source.Dispose();
+            }
+        }
+    }
+}
