@@ -1,4 +1,5 @@
 using System.IO;
+using WaveFiles;
 
 internal sealed class HexStreamCodec
 {
@@ -55,30 +56,30 @@ internal sealed class HexStreamCodec
         return result;
     }
     
-    internal static MemoryStream DecodeBytes(byte[] data, int count, p.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeBytes(byte[] data, int count, WaveFile.ChannelMixMode mode, out uint header)
     {
         MemoryStream source = new MemoryStream(data);
         return HexStreamCodec.DecodeStream(source, count, true, mode, out header);
     }
     
-    internal static MemoryStream DecodeNibbleBytes(byte[] data, int count, p.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeNibbleBytes(byte[] data, int count, WaveFile.ChannelMixMode mode, out uint header)
     {
         MemoryStream source = new MemoryStream(data);
         return HexStreamCodec.DecodeNibbleStream(source, count, true, mode, out header);
     }
     
-    internal static MemoryStream DecodeStream(Stream source, int count, bool disposeSource, p.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeStream(Stream source, int count, bool disposeSource, WaveFile.ChannelMixMode mode, out uint header)
     {
         try
         {
-            p reader = new p(source);
-            header = reader.io();
-            MemoryStream result = new MemoryStream(((int)(reader.iq())));
+            WaveFile reader = new WaveFile(source);
+            header = reader.ReadHeader();
+            MemoryStream result = new MemoryStream(((int)(reader.GetSampleCount())));
             int[] values = null;
             int read;
             do
             {
-                read = reader.il(count, ref values, mode);
+                read = reader.ReadSamples(count, ref values, mode);
                 
                 for (
                 int index = 0; (index < read); index++)
@@ -101,18 +102,18 @@ internal sealed class HexStreamCodec
         }
     }
     
-    internal static MemoryStream DecodeNibbleStream(Stream source, int count, bool disposeSource, p.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeNibbleStream(Stream source, int count, bool disposeSource, WaveFile.ChannelMixMode mode, out uint header)
     {
         try
         {
-            p reader = new p(source);
-            header = reader.io();
-            MemoryStream result = new MemoryStream((((int)(reader.iq())) / 2));
+            WaveFile reader = new WaveFile(source);
+            header = reader.ReadHeader();
+            MemoryStream result = new MemoryStream((((int)(reader.GetSampleCount())) / 2));
             int[] values = null;
             int read;
             do
             {
-                read = reader.il(count, ref values, mode);
+                read = reader.ReadSamples(count, ref values, mode);
                 
                 for (
                 int index = 0; (index < read); index = (index + 2))

@@ -33,4 +33,21 @@ internal static class NativeMethods
     /// </summary>
     [DllImport("kernel32.dll", EntryPoint = "ConnectNamedPipe", SetLastError = true)]
     internal static extern int ConnectNamedPipe(SafeFileHandle hNamedPipe, IntPtr lpOverlapped);
+
+    [DllImport("kernel32.dll", EntryPoint = "GetCurrentProcess")]
+    internal static extern IntPtr GetCurrentProcess();
+
+    /// <summary>
+    /// Returns IntPtr.Zero on failure. The block is in the process that hProcess names.
+    /// </summary>
+    [DllImport("kernel32.dll", EntryPoint = "VirtualAllocEx", SetLastError = true)]
+    internal static extern IntPtr VirtualAllocEx(IntPtr hProcess, IntPtr lpAddress, UIntPtr dwSize,
+        UInt32 flAllocationType, UInt32 flProtect);
+
+    [DllImport("kernel32.dll", EntryPoint = "VirtualFreeEx", SetLastError = true)]
+    internal static extern bool VirtualFreeEx(IntPtr hProcess, IntPtr lpAddress, UIntPtr dwSize, UInt32 dwFreeType);
+
+    [DllImport("kernel32.dll", EntryPoint = "WriteProcessMemory", SetLastError = true)]
+    internal static extern bool WriteProcessMemory(IntPtr hProcess, IntPtr lpBaseAddress, byte[] lpBuffer,
+        UIntPtr nSize, out UIntPtr lpNumberOfBytesWritten);
 }

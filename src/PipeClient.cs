@@ -284,6 +284,15 @@ internal class ChannelException : Exception
 	{
 	}
 }
+/// <summary>
+/// Thrown when a payload is longer than the pipe's buffer.
+/// </summary>
+internal sealed class ReportLengthException : ChannelException
+{
+	internal ReportLengthException() : base("The payload is longer than the pipe's buffer.")
+	{
+	}
+}
 internal static class MathHelper
 {
 	internal static float Absolute(float value)

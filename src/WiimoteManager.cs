@@ -489,7 +489,7 @@ sealed class WiimoteManager
 		sndMsg.Bits = lastLengthBytes;
 		// Copies data.Length bytes into the fixed block, so data must be no longer than that
 		// block. LoadSample always passes its 512-byte buffer.
-		Marshal.Copy(data, 0, new IntPtr(&sndMsg.Block.Data[0]), data.Length);
+		Marshal.Copy(data, 0, new IntPtr(&sndMsg.Block.Sample), data.Length);
 
 		this.GetPipe().SendObject(sndMsg);
 	}

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using WiiMouseUtils.WiimotesPipedComm;
-using WiiMouseUtils.WiimotesPipedComm.WiimotesData;
+using static WiiMouseUtils.WiimotesPipedComm.WiimotesData;
 using System.Drawing.Drawing2D;
 using Math3D;
 using Matrix4F = Math3D.Matrix4F;

@@ -139,7 +139,7 @@ internal sealed class ObjectChannel : PipeClient
         uint pipeId;
         if (typeRegistry.TryGetId(value, out pipeId))
         {
-            byte[] bytes = MarshalHelper.lu(value);
+            byte[] bytes = MarshalHelper.MarshalObjectToBytes(value);
             this.SendFrame(pipeId, bytes, bytes.Length);
         }
         else
@@ -155,7 +155,7 @@ internal sealed class ObjectChannel : PipeClient
             byte[] header = BitConverter.GetBytes(pipeId);
             // The header and payload go out as two buffers; the receiver expects the 4-byte ID
             // first.
-            return this.Connection.mc(new byte[][] {
+            return this.Connection.WriteReports(new byte[][] {
                         header,
                         data});
         }
@@ -175,7 +175,7 @@ internal sealed class ObjectChannel : PipeClient
         // to the pipe buffer.
         if ((bytes.Length > this.GetBufferSize()))
         {
-            throw new aq();
+            throw new ReportLengthException();
         }
         // Channel 0 carries untyped data, so strings and Send share it with no registered type.
         return this.SendFrame(0, bytes, bytes.Length);
@@ -277,7 +277,7 @@ internal sealed class TypeRegistry
                 NativeMethods.RtlZeroMemory(buffer, size);
             }
             Marshal.Copy(data, 4, buffer, copyLength);
-            value = MarshalHelper.lt(buffer, type);
+            value = MarshalHelper.MarshalIntPtrToObject(buffer, type);
             Marshal.FreeHGlobal(buffer);
             return true;
         }

@@ -9,6 +9,7 @@ using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 using System.Windows.Forms;
 using WiiMouseUtils.WiimotesPipedComm;
+using WaveFiles;
 
 namespace WiiMouseUtils.WiimotesPipedComm
 {

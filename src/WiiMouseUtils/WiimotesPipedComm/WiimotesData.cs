@@ -320,6 +320,14 @@ namespace WiiMouseUtils.WiimotesPipedComm {
             DontPlay 
         };
 
+        /// <summary>What a SoundEntry asks of the Wiimote: an update only, or rumble on or off.</summary>
+        internal enum SoundPayload
+        {
+            None,
+            Enable,
+            Disable
+        }
+
         #endregion
 
         #region Wiimote related classes
