@@ -118,10 +118,10 @@ internal sealed class HexStreamCodec
                 for (
                 int index = 0; (index < read); index = (index + 2))
                 {
-                    // Takes the top nibble of two successive values to form one byte; an odd read
-                    // count would read past the values filled this round.
+                    // Takes the top nibble of two successive values to form one byte; with an odd
+                    // read count the last value is paired with zero.
                     result.WriteByte(((byte)((((byte)(((values[index] >> 24) 
-                                    & 240))) | ((byte)(((values[(index + 1)] 
+                                    & 240))) | ((byte)((((((index + 1) < read) ? values[(index + 1)] : 0) 
                                     >> 28) 
                                     & 15)))))));
                 }

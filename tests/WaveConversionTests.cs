@@ -16,7 +16,7 @@ public class WaveConversionTests
         BinaryWriter writer = new BinaryWriter(stream);
         int dataSize = samples.Length * bits / 8;
         writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-        writer.Write(4 + 24 + 12 + 8 + dataSize);
+        writer.Write(4 + 24 + 12 + 8 + dataSize + 8);
         writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
         writer.Write(16);
         writer.Write((short)1);
@@ -37,6 +37,8 @@ public class WaveConversionTests
             else
                 writer.Write((short)sample);
         }
+        writer.Write(Encoding.ASCII.GetBytes("id3 "));
+        writer.Write(0);
         return stream.ToArray();
     }
 
@@ -92,7 +94,7 @@ public class WaveConversionTests
     [Fact]
     public void ABufferSmallerThanTheDataGivesTheSameBytesAsOneRound()
     {
-        byte[] wave = Wave(1, 16, 8000, 0x1000, 0x2000, 0x3000, 0x4000, 0x5000, 0x6000);
+        byte[] wave = Wave(1, 16, 8000, 0x1000, 0x2000, 0x3000, 0x4000, 0x5000, 0x6000, 0x7000);
         uint rate;
         Assert.Equal(WiiMouseClient.ConvertWaveFileTo8BitSignedPCM(wave, 512, WiiMouseClient.ChannelMode.Mix, out rate).ToArray(),
             WiiMouseClient.ConvertWaveFileTo8BitSignedPCM(wave, 4, WiiMouseClient.ChannelMode.Mix, out rate).ToArray());
@@ -109,7 +111,7 @@ public class WaveConversionTests
         Assert.False(text.CanRead);
         Assert.Throws<WaveException>(() => WiiMouseClient.ConvertWaveFileTo8BitSignedPCM(Wave(1, 24, 8000, 0), 512, WiiMouseClient.ChannelMode.Mix, out rate));
         byte[] noData = Wave(1, 16, 8000);
-        Array.Resize(ref noData, noData.Length - 8);
+        Array.Resize(ref noData, noData.Length - 16);
         Assert.Throws<WaveException>(() => WiiMouseClient.ConvertWaveFileTo4BitSignedPCM(noData, 512, WiiMouseClient.ChannelMode.Mix, out rate));
     }
 }
