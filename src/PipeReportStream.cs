@@ -13,7 +13,7 @@ internal sealed class PipeReportStream : IDisposable
 
     private readonly byte[] buffer;
 
-    private volatile bool open = true;
+    private bool open = true;
 
     /// <param name="handle">The pipe handle that CreateFile opened.</param>
     /// <param name="bufferSize">The size of one read; a longer message takes several.</param>
