@@ -17,24 +17,37 @@ internal sealed class HexStreamCodec
         byte[] input = new byte[bufferSize];
         byte[] output = new byte[(bufferSize / 2)];
         int read;
-        do
+        int count = 0;
+        try
         {
-            // A read shorter than the buffer ends the loop, so a stream that returns partial reads
-            // early is cut short.
-            read = source.Read(input, 0, bufferSize);
-            
-            // With an odd count the last byte has no partner and is dropped.
-            for (
-            int index = 0; (index < (read - 1)); index = (index + 2))
+            do
             {
-                output[(index >> 1)] = ((byte)(((input[index] & 240) | ((input[(index + 1)] & 240) >> 4))));
+                // Reading goes on until the end of the stream, so a short read does not cut it
+                // short. A byte left without a partner is kept at the start for the next round.
+                read = source.Read(input, count, (bufferSize - count));
+                count = (count + read);
+                
+                // With an odd count the last byte has no partner yet; at the end it is dropped.
+                for (
+                int index = 0; (index < (count - 1)); index = (index + 2))
+                {
+                    output[(index >> 1)] = ((byte)(((input[index] & 240) | ((input[(index + 1)] & 240) >> 4))));
+                }
+                destination.Write(output, 0, (count / 2));
+                if (((count & 1) == 1))
+                {
+                    input[0] = input[(count - 1)];
+                }
+                count = (count & 1);
             }
-            destination.Write(output, 0, (read / 2));
+            while ((read > 0));
         }
-        while ((read == bufferSize));
-        if (disposeSource)
+        finally
         {
-            source.Dispose();
+            if (disposeSource)
+            {
+                source.Dispose();
+            }
         }
     }
     

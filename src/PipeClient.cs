@@ -472,9 +472,13 @@ internal class PipeClient
 
 	protected void ReadLoop()
 	{
+		// This worker keeps its own handle and stream, since a Connect after Stop may put new ones
+		// in the fields before this worker has finished.
+		SafeFileHandle handle = PipeHandle;
+		PipeReportStream connection = null;
 		try
 		{
-			Connection = new PipeReportStream(PipeHandle, BufferSize, true);
+			Connection = connection = new PipeReportStream(handle, BufferSize, true);
 			this.OnConnected();
 			try
 			{
@@ -484,7 +488,7 @@ internal class PipeClient
 					byte[] array;
 					try
 					{
-						flag = Connection.ReadReport(out array);
+						flag = connection.ReadReport(out array);
 					}
 					catch
 					{
@@ -504,13 +508,13 @@ internal class PipeClient
 		}
 		finally
 		{
-			Connection.Shutdown();
-			Connection.Dispose();
-			Connection = null;
-			PipeHandle.Close();
-			PipeHandle.Dispose();
-			PipeHandle = null;
-			WorkerThread = null;
+			connection.Shutdown();
+			connection.Dispose();
+			Interlocked.CompareExchange(ref Connection, null, connection);
+			handle.Close();
+			handle.Dispose();
+			Interlocked.CompareExchange(ref PipeHandle, null, handle);
+			Interlocked.CompareExchange(ref WorkerThread, null, Thread.CurrentThread);
 		}
 	}
 
@@ -561,6 +565,7 @@ internal class PipeClient
 		{
 			throw new ReportLengthException();
 		}
+		Array.Resize(ref data, length);
 		return Connection.WriteReports(new byte[][]
 		{
 			data

@@ -122,8 +122,15 @@ sealed class WiimoteManager
 	~WiimoteManager()
 	{
 		// Runs on the finalizer thread and can still raise removed events for every Wiimote still
-		// tracked.
-		this.ResetState();
+		// tracked; a form already disposed at shutdown refuses them, and that must not end the
+		// process.
+		try
+		{
+			this.ResetState();
+		}
+		catch (InvalidOperationException)
+		{
+		}
 	}
 
 	internal bool Connect()
@@ -587,10 +594,10 @@ sealed class WiimoteManager
 			// The stream must be seekable, because it is rewound here and its Length is read.
 			stream.Position = 0;
 
-			// Reached with a nonzero handle only when uploadGlobal is set, since the check above
-			// already returned for a global upload with a zero handle. This path passes the whole
-			// sample as one unmanaged block, and SendAudioData sends only its pointer and size.
-			if (uploadGlobal || this.deviceHandle == 0)
+			// Taken only when uploadGlobal is set, and then with a nonzero handle, since the check
+			// above already returned for a global upload with a zero handle. This path passes the
+			// whole sample as one unmanaged block, and SendAudioData sends only its pointer and size.
+			if (uploadGlobal)
 			{
 				NativeBuffer memAlloc;
 				using (memAlloc = new NativeBuffer(this.deviceHandle))

@@ -207,7 +207,8 @@ static class WiimoteOverlayRenderer
         // The offset is scaled by (halfSize - halfStickLine), so at ±1 the dot touches the rim
         // without crossing it. Screen Y points down, so tiltY is subtracted to make a positive
         // tilt move up.
-        graphics.FillEllipse(new SolidBrush(Color.FromArgb(128, Color.White)), new RectangleF(topLeft.X - halfStickLine + tiltX * (halfSize - halfStickLine), topLeft.Y - halfStickLine - tiltY * (halfSize - halfStickLine), lenStickLine, lenStickLine));
+        using (SolidBrush brush = new SolidBrush(Color.FromArgb(128, Color.White)))
+          graphics.FillEllipse(brush, new RectangleF(topLeft.X - halfStickLine + tiltX * (halfSize - halfStickLine), topLeft.Y - halfStickLine - tiltY * (halfSize - halfStickLine), lenStickLine, lenStickLine));
         // The returned X is past the circle, so X advances by 1.5·rectSize in total, including the
         // earlier halfSize.
         topLeft.X += (int)(rectSize * 1.0f);
@@ -216,6 +217,7 @@ static class WiimoteOverlayRenderer
       finally
       {
         graphics.SmoothingMode = oldSmooth;
+        stringFormat.Dispose();
       }
       return topLeft;
     }
@@ -264,11 +266,14 @@ static class WiimoteOverlayRenderer
       graphics.DrawString(label, fontLabel, Brushes.DarkGray, new PointF(topLeft.X + halfSize, topLeft.Y - halfSize), stringFormat);
       topLeft.X += (int)halfSize;
       topLeft.Y -= (int)halfSize - 4;
-      graphics.DrawRectangle(new Pen(Color.FromArgb(128, Color.White)), topLeft.X - halfStickLine, topLeft.Y - halfStickLine, lenStickLine, rectSize);
+      using (Pen pen = new Pen(Color.FromArgb(128, Color.White)))
+        graphics.DrawRectangle(pen, topLeft.X - halfStickLine, topLeft.Y - halfStickLine, lenStickLine, rectSize);
       // The fill grows upward from the bottom of the outline. With value 0.25 and rectSize 32, the
       // fill is 8 px high and starts 24 px below the outline top. value is not clamped, so
       // anything outside [0;1] draws outside the outline.
-      graphics.FillRectangle(new SolidBrush(Color.FromArgb(128, Color.White)), topLeft.X - halfStickLine, topLeft.Y - halfStickLine + rectSize * (1 - value), lenStickLine, rectSize * value);
+      using (SolidBrush brush = new SolidBrush(Color.FromArgb(128, Color.White)))
+        graphics.FillRectangle(brush, topLeft.X - halfStickLine, topLeft.Y - halfStickLine + rectSize * (1 - value), lenStickLine, rectSize * value);
+      stringFormat.Dispose();
       topLeft.X += (int)(rectSize * 0.5f);
       // Reverses the vertical shifts above so the caller gets back its original Y. The X advance
       // is halfSize + rectSize/2, which equals rectSize.
@@ -302,7 +307,9 @@ static class WiimoteOverlayRenderer
       graphics.DrawString(label, fontLabel, Brushes.DarkGray, new PointF(topLeft.X + halfSize, topLeft.Y - halfSize), stringFormat);
       topLeft.X += (int)halfSize;
       graphics.DrawEllipse(Pens.DarkGray, new RectangleF(topLeft.X - halfSize, topLeft.Y - halfSize, rectSize, rectSize));
-      graphics.FillEllipse(new SolidBrush(Color.FromArgb(128, Color.White)), new RectangleF(topLeft.X - halfStickLine + tiltX * (halfSize - halfStickLine), topLeft.Y - halfStickLine - tiltY * (halfSize - halfStickLine), lenStickLine, lenStickLine));
+      using (SolidBrush brush = new SolidBrush(Color.FromArgb(128, Color.White)))
+        graphics.FillEllipse(brush, new RectangleF(topLeft.X - halfStickLine + tiltX * (halfSize - halfStickLine), topLeft.Y - halfStickLine - tiltY * (halfSize - halfStickLine), lenStickLine, lenStickLine));
+      stringFormat.Dispose();
       topLeft.X += (int)(rectSize * 1.0f);
       topLeft.Y -= (int)(rectSize / 3);
       return topLeft;
@@ -478,6 +485,7 @@ static class WiimoteOverlayRenderer
         sf.LineAlignment = StringAlignment.Center;
         // This text is drawn before the frame and the cube, so the cube lines are painted over it.
         graphics.DrawString(calibratingText, fontLabel, b, topLeft.X + rectSize / 2, topLeft.Y + rectSize / 2, sf);
+        sf.Dispose();
       }
 
       graphics.DrawRectangle(Pens.DarkGray, new Rectangle(topLeft.X, topLeft.Y, (int)rectSize, (int)rectSize));
@@ -513,7 +521,8 @@ static class WiimoteOverlayRenderer
           // Sensor size enlarges the dot linearly. Size 15 doubles the base diameter.
           indicatorSize *= 1 + sensor.Size / 15f;
         }
-        graphics.FillEllipse(new SolidBrush(color), new RectangleF(topLeft.X - indicatorSize / 2, topLeft.Y - indicatorSize / 2, indicatorSize, indicatorSize));
+        using (SolidBrush brush = new SolidBrush(color))
+          graphics.FillEllipse(brush, new RectangleF(topLeft.X - indicatorSize / 2, topLeft.Y - indicatorSize / 2, indicatorSize, indicatorSize));
       }
     }
 
@@ -620,6 +629,7 @@ static class WiimoteOverlayRenderer
         sf.Alignment = StringAlignment.Center;
         sf.LineAlignment = StringAlignment.Center;
         graphics.DrawString(StringDecoder.DecodeString(314267117), fontLabel, Brushes.White, rect.Left + rect.Width / 2f, rect.Top + rect.Height * 0.25f, sf);
+        sf.Dispose();
       }
       graphics.ResetClip();
 
@@ -681,9 +691,8 @@ static class WiimoteOverlayRenderer
           if (deviceInfo.HIDDevicePath != null && deviceInfo.HIDDevicePath.Length > 0)
           {
             Point pathEnd = DrawLabelValue(graphics, fontLabel, topLeft, StringDecoder.DecodeString(314267053), deviceInfo.HIDDevicePath, area.Width - area.Left);
-            // pathEnd.Y is already an absolute bottom. Adding it to topLeft.Y counts the starting
-            // offset twice, so later rows start lower.
-            topLeft.Y += pathEnd.Y + (int)valueHeight;
+            // pathEnd.Y is already an absolute bottom, so the next row starts one value line below it.
+            topLeft.Y = pathEnd.Y + (int)valueHeight;
           }
           DrawBatteryBar(graphics, fontLabel, topLeft, StringDecoder.DecodeString(314267068), data.BatteryLevel, 0f, 100f);
           topLeft.Y += (int)lineHeight;

@@ -54,17 +54,19 @@ internal sealed class ObjectChannel : PipeClient
     
     protected void RaiseObjectReceived(Type type, object value)
     {
-        if ((objectReceived != null))
+        // Read once, so a handler removed on another thread meanwhile cannot leave it null.
+        ObjectChannel.ObjectReceivedHandler handler = objectReceived;
+        if ((handler != null))
         {
             if ((SyncControl == null))
             {
-                objectReceived(this, type, value);
+                handler(this, type, value);
             }
             else
             {
                 // Invoke blocks the receiving thread until the UI thread has run every handler, so
                 // a handler that waits on this channel from the UI thread would deadlock.
-                SyncControl.Invoke(new ObjectChannel.ObjectReceivedHandler(objectReceived), new object[] {
+                SyncControl.Invoke(new ObjectChannel.ObjectReceivedHandler(handler), new object[] {
                             this,
                             type,
                             value});
@@ -74,15 +76,16 @@ internal sealed class ObjectChannel : PipeClient
     
     protected void RaiseBytesReceived(uint pipeId, byte[] data)
     {
-        if ((bytesReceived != null))
+        ObjectChannel.BytesReceivedHandler handler = bytesReceived;
+        if ((handler != null))
         {
             if ((SyncControl == null))
             {
-                bytesReceived(this, pipeId, data);
+                handler(this, pipeId, data);
             }
             else
             {
-                SyncControl.Invoke(new ObjectChannel.BytesReceivedHandler(bytesReceived), new object[] {
+                SyncControl.Invoke(new ObjectChannel.BytesReceivedHandler(handler), new object[] {
                             this,
                             pipeId,
                             data});
@@ -153,6 +156,8 @@ internal sealed class ObjectChannel : PipeClient
         if (IsConnected())
         {
             byte[] header = BitConverter.GetBytes(pipeId);
+            // Only the first length bytes are sent; a copy is made when the array is longer.
+            Array.Resize(ref data, length);
             // The header and payload go out as two buffers; the receiver expects the 4-byte ID
             // first.
             return this.Connection.WriteReports(new byte[][] {
@@ -209,8 +214,10 @@ internal sealed class TypeRegistry
         // ID 0 is kept for raw sends, so a type can never be bound to it.
         if ((pipeId != 0))
         {
-            // Re-registering overwrites both maps, but an older entry in the other direction can
-            // remain if the ID or type was previously paired differently.
+            // Re-registering first drops any older pairing of the ID or the type, so neither map
+            // keeps an entry that the other no longer matches.
+            this.UnregisterById(pipeId);
+            this.UnregisterByType(type);
             this.typeById[pipeId] = type;
             this.idByType[type] = pipeId;
         }
@@ -270,15 +277,21 @@ internal sealed class TypeRegistry
                         : Marshal.SizeOf(type));
             int size = Marshal.SizeOf(type);
             IntPtr buffer = Marshal.AllocHGlobal(size);
-            // Zeroing is only needed when the payload is shorter than the struct; otherwise the
-            // copy overwrites every byte.
-            if ((copyLength < size))
+            try
             {
-                NativeMethods.RtlZeroMemory(buffer, size);
+                // Zeroing is only needed when the payload is shorter than the struct; otherwise the
+                // copy overwrites every byte.
+                if ((copyLength < size))
+                {
+                    NativeMethods.RtlZeroMemory(buffer, size);
+                }
+                Marshal.Copy(data, 4, buffer, copyLength);
+                value = MarshalHelper.MarshalIntPtrToObject(buffer, type);
             }
-            Marshal.Copy(data, 4, buffer, copyLength);
-            value = MarshalHelper.MarshalIntPtrToObject(buffer, type);
-            Marshal.FreeHGlobal(buffer);
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
             return true;
         }
         return false;

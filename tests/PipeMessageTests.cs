@@ -20,6 +20,8 @@ public class PipeMessageTests
         byte[] frame = new byte[4 + payload.Length];
         BitConverter.GetBytes(103u).CopyTo(frame, 0);
         payload.CopyTo(frame, 4);
+        // The server puts MotionPlusYaw at byte 102, right after the one-byte MotionPlusIsCalibrating.
+        BitConverter.GetBytes(12.5f).CopyTo(frame, 4 + 102);
 
         object value;
         Type type;
@@ -31,6 +33,7 @@ public class PipeMessageTests
         Assert.Equal(40f, decoded.BatteryLevel);
         Assert.True(decoded.WiimoteButtonA);
         Assert.False(decoded.WiimoteButtonB);
+        Assert.Equal(12.5f, decoded.MotionPlusYaw);
         Assert.Equal(-0.5f, decoded.NunchukStickX);
         Assert.Equal(0.25f, decoded.ClassicControllerR);
 

@@ -69,6 +69,27 @@ public class WaveConversionTests
         Assert.Equal(new byte[] { 0xA5 }, pcm.ToArray());
     }
 
+    /// <summary>
+    /// Hands out at most three bytes a read, as pipe and network streams may.
+    /// </summary>
+    private sealed class TrickleStream : MemoryStream
+    {
+        public TrickleStream(byte[] data) : base(data) { }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            return base.Read(buffer, offset, Math.Min(count, 3));
+        }
+    }
+
+    [Fact]
+    public void Converts8BitPcmFromAStreamThatGivesShortReads()
+    {
+        byte[] data = { 0x10, 0x20, 0x30, 0x40, 0x50, 0x60, 0x70, 0x80, 0x90 };
+        MemoryStream pcm = WiiMouseClient.Convert8BitSignedPCMTo4BitSignedPCM(new TrickleStream(data), 4, true);
+        Assert.Equal(new byte[] { 0x12, 0x34, 0x56, 0x78 }, pcm.ToArray());
+    }
+
     [Fact]
     public void StereoModesPickLeftRightOrTheMean()
     {

@@ -150,6 +150,7 @@ namespace WiiMouseUtils.WiimotesPipedComm {
             /// An enum field marshals as its underlying int, so this takes 4 bytes.
             /// </summary>
             public CalibratingType MotionPlusCalibrating;
+            [MarshalAs(UnmanagedType.U1)]
 	        public bool MotionPlusIsCalibrating;
 
 	        /// <summary>
@@ -320,7 +321,7 @@ namespace WiiMouseUtils.WiimotesPipedComm {
             DontPlay 
         };
 
-        /// <summary>What a SoundEntry asks of the Wiimote: an update only, or rumble on or off.</summary>
+        /// <summary>What a SoundEntry asks of the Wiimote: a single update, or continuous reporting on or off.</summary>
         internal enum SoundPayload
         {
             None,
