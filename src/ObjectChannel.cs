@@ -24,7 +24,6 @@ internal sealed class ObjectChannel : PipeClient
     {
     }
     
-#pragma warning disable 420
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
     internal void AddObjectReceivedHandler(ObjectChannel.ObjectReceivedHandler handler)
     {
@@ -50,7 +49,6 @@ internal sealed class ObjectChannel : PipeClient
     {
         bytesReceived = (bytesReceived - handler);
     }
-#pragma warning restore 420
     
     protected void RaiseObjectReceived(Type type, object value)
     {
