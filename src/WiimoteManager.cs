@@ -305,16 +305,16 @@ sealed class WiimoteManager
 	{
 		// The type checks are separate ifs, so each message goes only to the branch that matches
 		// its type.
-		if (dataType == typeof(WiimotesData.PipeMessage))
+		if (dataType == typeof(WiimotesData.VersionMessage))
 		{
-			WiimotesData.PipeMessage versionData = (WiimotesData.PipeMessage)data;
+			WiimotesData.VersionMessage versionData = (WiimotesData.VersionMessage)data;
 
 			// The device handle comes from the version message. LoadSample needs it to be nonzero
 			// for global uploads.
-			this.deviceHandle = versionData.Flags;
+			this.deviceHandle = versionData.ProcessHandle;
 			// The four message fields become major, minor, build and revision, in that order.
-			this.firmwareVersion = new Version(versionData.Sequence, versionData.Reserved, versionData.Count, versionData.Checksum);
-			this.GetWiimotes().HandleFirmwareInfo((WiimotesData.PipeMessage)data);
+			this.firmwareVersion = new Version(versionData.Major, versionData.Minor, versionData.Build, versionData.Revision);
+			this.GetWiimotes().HandleFirmwareInfo(versionData);
 
 			this.RaiseVersionReceived();
 		}
@@ -322,9 +322,9 @@ sealed class WiimoteManager
 		{
 			this.GetWiimotes().UpdateDeviceInfo((WiimotesData.WiimoteDeviceInfo)data);
 		}
-		if (dataType == typeof(WiimotesData.DeviceHandle))
+		if (dataType == typeof(WiimotesData.WiimoteRemoved))
 		{
-			this.GetWiimotes().HandleWiimoteRemoved((WiimotesData.DeviceHandle)data);
+			this.GetWiimotes().HandleWiimoteRemoved((WiimotesData.WiimoteRemoved)data);
 		}
 		if (dataType == typeof(WiimotesData.WiimoteData))
 		{
@@ -367,11 +367,11 @@ sealed class WiimoteManager
 		// takes the ID out of connectedIds.
 		List<WiimoteInfo> tmp = new List<WiimoteInfo>(wiimotes.Values);
 		// do individual notification...
-		WiimotesData.DeviceHandle x;
+		WiimotesData.WiimoteRemoved x;
 		foreach (WiimoteInfo info in tmp)
 		{
-			x = new WiimotesData.DeviceHandle();
-			x.Handle = info.ID;
+			x = new WiimotesData.WiimoteRemoved();
+			x.ID = info.ID;
 			this.wiimotes.HandleWiimoteRemoved(x);
 		}
 	}
@@ -379,72 +379,71 @@ sealed class WiimoteManager
 
 	//// From here on the methods are for others to call.
 
-	internal void SendWiimoteFlag(int controllerID, bool enable)
+	internal void SendMotionPlusEnable(int controllerID, bool enable)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.ReportMode sndMsg = new WiimotesData.ReportMode();
-		sndMsg.Mode = controllerID;
+		WiimotesData.MotionPlusEnable sndMsg = new WiimotesData.MotionPlusEnable();
+		sndMsg.Id = controllerID;
 		sndMsg.Enabled = enable;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendStatusRequest(int controllerID)
+	internal void SendBalanceBoardCalibration(int controllerID)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.WiimoteId sndMsg = new WiimotesData.WiimoteId();
-		sndMsg.Code = controllerID;
-		localComm.SendObject(sndMsg);
-	}
-
-	internal void SendDataReportMode(int controllerID)
-	{
-		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.SoundEntry sndMsg = new WiimotesData.SoundEntry();
+		WiimotesData.BalanceBoardCalibration sndMsg = new WiimotesData.BalanceBoardCalibration();
 		sndMsg.Id = controllerID;
-		sndMsg.Payload = WiimotesData.SoundPayload.None;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendRumble(int controllerID, bool enable)
+	internal void SendSingleUpdateRequest(int controllerID)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.SoundEntry sndMsg = new WiimotesData.SoundEntry();
+		WiimotesData.ReportingRequest sndMsg = new WiimotesData.ReportingRequest();
 		sndMsg.Id = controllerID;
-		sndMsg.Payload = (enable) ? WiimotesData.SoundPayload.Enable : WiimotesData.SoundPayload.Disable;
+		sndMsg.Continuous = WiimotesData.ContinuousReporting.None;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendPlaySample(int controllerID, WiimotesData.SampleMode sampleMode, float sampleRate, float sampleLength, string key, WiimotesData.PlayMode PlayMode, int sampleStart, uint lengthBytes)
+	internal void SendContinuousReporting(int controllerID, bool enable)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.SoundInfoRecord sndMsg = new WiimotesData.SoundInfoRecord();
+		WiimotesData.ReportingRequest sndMsg = new WiimotesData.ReportingRequest();
+		sndMsg.Id = controllerID;
+		sndMsg.Continuous = (enable) ? WiimotesData.ContinuousReporting.Enable : WiimotesData.ContinuousReporting.Disable;
+		localComm.SendObject(sndMsg);
+	}
+
+	internal void SendPlayPCM(int controllerID, WiimotesData.SampleMode sampleMode, float sampleRate, float volume, string fileName, WiimotesData.PlayMode PlayMode, int dontPlayWaitMS, uint loop)
+	{
+		ObjectChannel localComm = this.GetPipe();
+		WiimotesData.PlayPCMCommand sndMsg = new WiimotesData.PlayPCMCommand();
 		sndMsg.Id = controllerID;
 		sndMsg.Mode = sampleMode;
-		sndMsg.Left = sampleRate;
-		sndMsg.Right = sampleLength;
-		sndMsg.Name = key;
+		sndMsg.SampleRate = sampleRate;
+		sndMsg.Volume = volume;
+		sndMsg.Name = fileName;
 		sndMsg.Playback = PlayMode;
-		sndMsg.Options = sampleStart;
-		sndMsg.Timestamp = lengthBytes;
+		sndMsg.DontPlayWaitMS = dontPlayWaitMS;
+		sndMsg.Loop = loop;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal bool TrySendPlaySample(int controllerID, float VolumeLeft, float VolumeRight, string key, WiimotesData.PlayMode PlayMode, int sampleStart, uint lengthBytes)
+	internal bool TrySendPlayPCMSound(int controllerID, float sampleRate, float volume, string key, WiimotesData.PlayMode PlayMode, int dontPlayWaitMS, uint loop)
 	{
 		int soundIndex;
-		// Nothing is sent and false is returned when the key has no loaded sample. The left and
-		// right volumes go into the Volume and Pitch fields.
+		// Nothing is sent and false is returned when the key has no loaded sample.
 		if (this.idsByName.TryGetValue(key, out soundIndex))
 		{
 			ObjectChannel localComm = this.GetPipe();
-			WiimotesData.PlayingSound sndMsg = new WiimotesData.PlayingSound();
+			WiimotesData.PlayPCMSoundCommand sndMsg = new WiimotesData.PlayPCMSoundCommand();
 			sndMsg.Id = controllerID;
-			sndMsg.Volume = VolumeLeft;
-			sndMsg.Pitch = VolumeRight;
+			sndMsg.SampleRate = sampleRate;
+			sndMsg.Volume = volume;
 			sndMsg.Index = soundIndex;
 			sndMsg.Mode = PlayMode;
-			sndMsg.Position = sampleStart;
-			sndMsg.Duration = lengthBytes;
+			sndMsg.DontPlayWaitMS = dontPlayWaitMS;
+			sndMsg.Loop = loop;
 			localComm.SendObject(sndMsg);
 			// Message Sent
 			return true;
@@ -453,47 +452,47 @@ sealed class WiimoteManager
 		return false;
 	}
 
-	internal void SendSpeakerVolume(int controllerID, float volume)
+	internal void SendMotionPlusYawReset(int controllerID, float yawDegrees)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.BatteryReport sndMsg = new WiimotesData.BatteryReport();
-		sndMsg.Kind = controllerID;
-		sndMsg.Value = volume;
+		WiimotesData.MotionPlusYawReset sndMsg = new WiimotesData.MotionPlusYawReset();
+		sndMsg.Id = controllerID;
+		sndMsg.YawDegrees = yawDegrees;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendStopPlayback(int controllerID)
+	internal void SendRemoveSound(int soundIndex)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.StopSoundCommand sndMsg = new WiimotesData.StopSoundCommand();
-		sndMsg.SoundId = controllerID;
+		WiimotesData.RemoveSoundCommand sndMsg = new WiimotesData.RemoveSoundCommand();
+		sndMsg.SoundIndex = soundIndex;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendAudioData(int controllerID, WiimotesData.SampleMode sampleMode, float sampleRate, int lengthBytes, IntPtr data)
+	internal void SendAudioData(int soundIndex, WiimotesData.SampleMode sampleMode, float sampleRate, int lengthBytes, IntPtr data)
 	{
 		ObjectChannel localComm = this.GetPipe();
 		WiimotesData.SoundDataHeader sndMsg = new WiimotesData.SoundDataHeader();
-		sndMsg.Id = controllerID;
+		sndMsg.Id = soundIndex;
 		sndMsg.Mode = sampleMode;
 		sndMsg.Rate = sampleRate;
-		sndMsg.Size2 = lengthBytes;
+		sndMsg.Length = lengthBytes;
 		sndMsg.Buffer = data;
 
 		localComm.SendObject(sndMsg);
 	}
 
-	internal unsafe void SendAudioChunk(int controllerID, WiimotesData.SampleMode sampleMode, float sampleRate, int loadIndex, int lastLengthBytes, byte[] data)
+	internal unsafe void SendAudioChunk(int soundIndex, WiimotesData.SampleMode sampleMode, float sampleRate, int chunkIndex, int totalLength, byte[] data)
 	{
 		WiimotesData.SoundSampleData sndMsg = new WiimotesData.SoundSampleData();
-		sndMsg.Id = controllerID;
+		sndMsg.Id = soundIndex;
 		sndMsg.Format = sampleMode;
 		sndMsg.Rate = sampleRate;
-		sndMsg.Channels = loadIndex;
-		// The block length is always 512, whatever was actually read. The real size can only be
-		// worked out from the total length in Bits and the chunk index.
-		sndMsg.Length = 512;
-		sndMsg.Bits = lastLengthBytes;
+		sndMsg.ChunkIndex = chunkIndex;
+		// The chunk length is always 512, whatever was actually read. The real size can only be
+		// worked out from the total length and the chunk index.
+		sndMsg.ChunkLength = 512;
+		sndMsg.TotalLength = totalLength;
 		// Copies data.Length bytes into the fixed block, so data must be no longer than that
 		// block. LoadSample always passes its 512-byte buffer.
 		Marshal.Copy(data, 0, new IntPtr(&sndMsg.Block.Sample), data.Length);
@@ -501,33 +500,33 @@ sealed class WiimoteManager
 		this.GetPipe().SendObject(sndMsg);
 	}
 
-	internal void SendSpeakerMute(int controllerID)
+	internal void SendPlayStop(int controllerID)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.WiimoteRequest sndMsg = new WiimotesData.WiimoteRequest();
+		WiimotesData.PlayStopCommand sndMsg = new WiimotesData.PlayStopCommand();
 		sndMsg.Id = controllerID;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendSpeakerPlay(int controllerID, float Duration, float Frequency, byte EnvelopeAmplitude, int Strength, WiimotesData.PlayMode PlayMode, int LengthBytes)
+	internal void SendTone(int controllerID, float frequency, float volume, byte shape, int length, WiimotesData.PlayMode PlayMode, int dontPlayWaitMS)
 	{
 		ObjectChannel localComm = this.GetPipe();
-		WiimotesData.PlaySoundCommand sndMsg = new WiimotesData.PlaySoundCommand();
+		WiimotesData.ToneCommand sndMsg = new WiimotesData.ToneCommand();
 		sndMsg.Id = controllerID;
-		sndMsg.Volume = Duration;
-		sndMsg.Pitch = Frequency;
-		sndMsg.Channels = EnvelopeAmplitude;
-		sndMsg.Length = Strength;
+		sndMsg.Frequency = frequency;
+		sndMsg.Volume = volume;
+		sndMsg.Shape = shape;
+		sndMsg.Length = length;
 		sndMsg.Mode = PlayMode;
-		sndMsg.Offset = LengthBytes;
+		sndMsg.DontPlayWaitMS = dontPlayWaitMS;
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendReportConfig(int controllerID, bool led1, bool led2, bool led3, bool led4)
+	internal void SendLeds(int controllerID, bool led1, bool led2, bool led3, bool led4)
 	{
 		ObjectChannel localComm = this.GetPipe();
 		WiimotesData.LedStates sndMsg = new WiimotesData.LedStates();
-		sndMsg.LedMask = controllerID;
+		sndMsg.Id = controllerID;
 		sndMsg.Led1 = led1;
 		sndMsg.Led2 = led2;
 		sndMsg.Led3 = led3;
@@ -535,11 +534,11 @@ sealed class WiimoteManager
 		localComm.SendObject(sndMsg);
 	}
 
-	internal void SendIrEnable(int controllerID, bool enable)
+	internal void SendRumble(int controllerID, bool enable)
 	{
 		ObjectChannel localComm = this.GetPipe();
 		WiimotesData.RumbleCommand sndMsg = new WiimotesData.RumbleCommand();
-		sndMsg.Channel = controllerID;
+		sndMsg.Id = controllerID;
 		sndMsg.Enabled = enable;
 		localComm.SendObject(sndMsg);
 	}
@@ -559,9 +558,7 @@ sealed class WiimoteManager
 		int tmpSoundIndex;
 		if (this.idsByName.TryGetValue(key, out tmpSoundIndex))
 		{
-			// The sound index is passed where a controller ID is normally given, so the stop
-			// command is aimed at that sample's slot.
-			this.SendStopPlayback(tmpSoundIndex);
+			this.SendRemoveSound(tmpSoundIndex);
 			this.idsByName.Remove(key);
 			return true;
 		}
@@ -749,7 +746,7 @@ sealed class WiimoteManager
 		/// Receives the version message.
 		/// </summary>
 		/// <param name="data">Version message</param>
-		internal void HandleFirmwareInfo(WiimotesData.PipeMessage data)
+		internal void HandleFirmwareInfo(WiimotesData.VersionMessage data)
 		{
 		}
 
@@ -782,9 +779,9 @@ sealed class WiimoteManager
 		/// Handle a Wiimote disconnect.
 		/// </summary>
 		/// <param name="data">Diconnected Wiimote ID</param>
-		internal void HandleWiimoteRemoved(WiimotesData.DeviceHandle data)
+		internal void HandleWiimoteRemoved(WiimotesData.WiimoteRemoved data)
 		{
-			this.RemoveWiimoteById(data.Handle);
+			this.RemoveWiimoteById(data.ID);
 		}
 
 

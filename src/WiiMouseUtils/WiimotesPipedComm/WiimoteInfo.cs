@@ -46,27 +46,27 @@ namespace WiiMouseUtils.WiimotesPipedComm
         #region "Wiimotes Controls"
         public void SetContinuous(bool enable)
         {
-            Link.SendRumble(WiimoteId, enable);
+            Link.SendContinuousReporting(WiimoteId, enable);
         }
 
         public void SetMotionPlusEnableDisable(bool enable)
         {
-            Link.SendWiimoteFlag(WiimoteId, enable);
+            Link.SendMotionPlusEnable(WiimoteId, enable);
         }
 
         public void ResetMPYawPositionUsingAccel(float yawDegrees)
         {
-            Link.SendSpeakerVolume(WiimoteId, yawDegrees);
+            Link.SendMotionPlusYawReset(WiimoteId, yawDegrees);
         }
 
         public void CalibrateBalanceBoard()
         {
-            Link.SendStatusRequest(WiimoteId);
+            Link.SendBalanceBoardCalibration(WiimoteId);
         }
 
         public void RequestSingleUpdate()
         {
-            Link.SendDataReportMode(WiimoteId);
+            Link.SendSingleUpdateRequest(WiimoteId);
         }
 
         /// <summary>
@@ -74,25 +74,25 @@ namespace WiiMouseUtils.WiimotesPipedComm
         /// </summary>
         public void PlayPCM(WiimotesData.SampleMode sampleMode, float sampleRate, float vol, String filename, WiimotesData.PlayMode playMode, int dontPlayWaitMS, uint loop)
         {
-            Link.SendPlaySample(WiimoteId, sampleMode, sampleRate, vol, filename, playMode, dontPlayWaitMS, loop);
+            Link.SendPlayPCM(WiimoteId, sampleMode, sampleRate, vol, filename, playMode, dontPlayWaitMS, loop);
         }
 
         /// <summary>
-        /// Returns the result reported by the manager's TrySendPlaySample.
+        /// Returns the result reported by the manager's TrySendPlayPCMSound.
         /// </summary>
         public bool PlayPCMSound(float sampleRate, float vol, String soundName, WiimotesData.PlayMode playMode, int dontPlayWaitMS, uint loop)
         {
-            return Link.TrySendPlaySample(WiimoteId, sampleRate, vol, soundName, playMode, dontPlayWaitMS, loop);
+            return Link.TrySendPlayPCMSound(WiimoteId, sampleRate, vol, soundName, playMode, dontPlayWaitMS, loop);
         }
 
         public void PlayStop()
         {
-            Link.SendSpeakerMute(WiimoteId);
+            Link.SendPlayStop(WiimoteId);
         }
 
         public void PlayTone(float freq, float vol, byte shape, int length, WiimotesData.PlayMode playMode, int dontPlayWaitMS)
         {
-            Link.SendSpeakerPlay(WiimoteId, freq, vol, shape, length, playMode, dontPlayWaitMS);
+            Link.SendTone(WiimoteId, freq, vol, shape, length, playMode, dontPlayWaitMS);
         }
 
         #endregion
@@ -100,12 +100,12 @@ namespace WiiMouseUtils.WiimotesPipedComm
         #region "Settings"
         public void ChangeWiimoteLEDs(bool led1, bool led2, bool led3, bool led4)
         {
-            Link.SendReportConfig(WiimoteId, led1, led2, led3, led4);
+            Link.SendLeds(WiimoteId, led1, led2, led3, led4);
         }
 
         public void ChangeWiimoteRumble(bool rumble)
         {
-            Link.SendIrEnable(WiimoteId, rumble);
+            Link.SendRumble(WiimoteId, rumble);
         }
         #endregion
 

@@ -11,7 +11,7 @@ namespace WiiMouseUtils.WiimotesPipedComm {
     public static partial class WiimotesData
     {
         //
-        //DO NOT REORDER, MODIFY OR RENAME VARIABLES IN THIS CLASS, AS THIS WILL BREAK COMMUNICATION WITH THE SERVER
+        //DO NOT REORDER OR MODIFY VARIABLES IN THIS CLASS, AS THIS WILL BREAK COMMUNICATION WITH THE SERVER
         //THE VARIABLES ORDER IS THE SAME AS IN THE SERVER
         //
 
@@ -29,23 +29,23 @@ namespace WiiMouseUtils.WiimotesPipedComm {
         /// </summary>
         internal static void RegisterMessageTypes(TypeRegistry registry)
         {
-            registry.Register(100u, typeof(PipeMessage));
+            registry.Register(100u, typeof(VersionMessage));
             registry.Register(101u, typeof(WiimoteDeviceInfo));
-            registry.Register(102u, typeof(DeviceHandle));
+            registry.Register(102u, typeof(WiimoteRemoved));
             registry.Register(103u, typeof(WiimoteData));
-            registry.Register(200u, typeof(SoundEntry));
+            registry.Register(200u, typeof(ReportingRequest));
             registry.Register(201u, typeof(LedStates));
             registry.Register(202u, typeof(RumbleCommand));
-            registry.Register(203u, typeof(PlaySoundCommand));
-            registry.Register(204u, typeof(SoundInfoRecord));
-            registry.Register(205u, typeof(WiimoteRequest));
+            registry.Register(203u, typeof(ToneCommand));
+            registry.Register(204u, typeof(PlayPCMCommand));
+            registry.Register(205u, typeof(PlayStopCommand));
             registry.Register(206u, typeof(SoundSampleData));
-            registry.Register(207u, typeof(StopSoundCommand));
-            registry.Register(208u, typeof(PlayingSound));
+            registry.Register(207u, typeof(RemoveSoundCommand));
+            registry.Register(208u, typeof(PlayPCMSoundCommand));
             registry.Register(209u, typeof(SoundDataHeader));
-            registry.Register(210u, typeof(WiimoteId));
-            registry.Register(211u, typeof(ReportMode));
-            registry.Register(212u, typeof(BatteryReport));
+            registry.Register(210u, typeof(BalanceBoardCalibration));
+            registry.Register(211u, typeof(MotionPlusEnable));
+            registry.Register(212u, typeof(MotionPlusYawReset));
         }
 
         #region Wiimote data
@@ -321,8 +321,8 @@ namespace WiiMouseUtils.WiimotesPipedComm {
             DontPlay 
         };
 
-        /// <summary>What a SoundEntry asks of the Wiimote: a single update, or continuous reporting on or off.</summary>
-        internal enum SoundPayload
+        /// <summary>What a ReportingRequest asks of the Wiimote: a single update, or continuous reporting on or off.</summary>
+        internal enum ContinuousReporting
         {
             None,
             Enable,
@@ -418,37 +418,37 @@ namespace WiiMouseUtils.WiimotesPipedComm {
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct DeviceHandle
+        internal struct WiimoteRemoved
         {
             //DO NOT CHANGE THIS STRUCTURE, IT WILL BREAK COMMUNICATION WITH THE SERVER
 
-            internal int Handle;
+            internal int ID;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct BatteryReport
+        internal struct MotionPlusYawReset
         {
             /// <summary>
             /// At Pack = 1 this is an int followed by a float, 8 bytes in total.
             /// </summary>
-            internal int Kind;
-            internal float Value;
+            internal int Id;
+            internal float YawDegrees;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct SoundEntry
+        internal struct ReportingRequest
         {
             internal int Id;
-            internal SoundPayload Payload;
+            internal ContinuousReporting Continuous;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct WiimoteId
+        internal struct BalanceBoardCalibration
         {
-            internal int Code;
+            internal int Id;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
@@ -456,10 +456,10 @@ namespace WiiMouseUtils.WiimotesPipedComm {
         internal struct LedStates
         {
             /// <summary>
-            /// The mask and the four single-byte flags are sent together. The struct is 8 bytes: 4
-            /// for the mask plus 4 for the flags.
+            /// The id and the four single-byte flags are sent together. The struct is 8 bytes: 4
+            /// for the id plus 4 for the flags.
             /// </summary>
-            internal int LedMask;
+            internal int Id;
 
             [MarshalAs(UnmanagedType.U1)]
             internal bool Led1;
@@ -475,43 +475,43 @@ namespace WiiMouseUtils.WiimotesPipedComm {
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
         internal struct RumbleCommand
         {
-            internal int Channel;
+            internal int Id;
             [MarshalAs(UnmanagedType.U1)]
             internal bool Enabled;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct PlaySoundCommand
+        internal struct ToneCommand
         {
             //DO NOT CHANGE THIS STRUCTURE, IT WILL BREAK COMMUNICATION WITH THE SERVER
 	
             internal int Id;
+            internal float Frequency;
             internal float Volume;
-            internal float Pitch;
             /// <summary>
-            /// This single byte sits between Pitch and Length. With Pack = 1, Length starts at
+            /// This single byte sits between Volume and Length. With Pack = 1, Length starts at
             /// offset 13, not 16.
             /// </summary>
-            internal byte Channels;
+            internal byte Shape;
             internal int Length;
             /// <summary>
             /// PlayMode marshals as an int: Queue = 0, StopAllAndPlay = 1, DontPlay = 2.
             /// </summary>
             internal PlayMode Mode;
-            internal int Offset;
+            internal int DontPlayWaitMS;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct StopSoundCommand
+        internal struct RemoveSoundCommand
         {
-            internal int SoundId;
+            internal int SoundIndex;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct PipeMessage
+        internal struct VersionMessage
         {
             internal byte Type;
             /// <summary>
@@ -519,11 +519,11 @@ namespace WiiMouseUtils.WiimotesPipedComm {
             /// reached through raw memory.
             /// </summary>
             internal PacketBlock Payload;
-            internal uint Flags;
-            internal int Sequence;
-            internal int Reserved;
-            internal int Count;
-            internal int Checksum;
+            internal uint ProcessHandle;
+            internal int Major;
+            internal int Minor;
+            internal int Build;
+            internal int Revision;
 
             /// <summary>
             /// Size = 128 forces the block's size whatever fields it declares. UnsafeValueType
@@ -539,20 +539,20 @@ namespace WiiMouseUtils.WiimotesPipedComm {
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct PlayingSound
+        internal struct PlayPCMSoundCommand
         {
             internal int Id;
             internal int Index;
+            internal float SampleRate;
             internal float Volume;
-            internal float Pitch;
             internal PlayMode Mode;
-            internal int Position;
-            internal uint Duration;
+            internal int DontPlayWaitMS;
+            internal uint Loop;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct WiimoteRequest
+        internal struct PlayStopCommand
         {
             internal int Id;
         };
@@ -563,7 +563,7 @@ namespace WiiMouseUtils.WiimotesPipedComm {
         {
             internal int Id;
             internal float Rate;
-            internal int Size2;
+            internal int Length;
             internal SampleMode Mode;
             /// <summary>
             /// IntPtr is 4 bytes in a 32-bit process and 8 in a 64-bit one, so the size of this
@@ -574,11 +574,11 @@ namespace WiiMouseUtils.WiimotesPipedComm {
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct SoundInfoRecord
+        internal struct PlayPCMCommand
         {
             internal int Id;
-            internal float Left;
-            internal float Right;
+            internal float SampleRate;
+            internal float Volume;
             internal SampleMode Mode;
             /// <summary>
             /// This is a fixed 1024-character inline name field. Longer names are truncated.
@@ -586,15 +586,15 @@ namespace WiiMouseUtils.WiimotesPipedComm {
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1024)]
             internal string Name;
             internal PlayMode Playback;
-            internal int Options;
-            internal uint Timestamp;
+            internal int DontPlayWaitMS;
+            internal uint Loop;
         };
 
         /// <summary>Has to match structure read on the server or we get invalid reads/writes.</summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        internal struct ReportMode
+        internal struct MotionPlusEnable
         {
-            internal int Mode;
+            internal int Id;
 
             [MarshalAs(UnmanagedType.U1)]
             internal bool Enabled;
@@ -608,9 +608,9 @@ namespace WiiMouseUtils.WiimotesPipedComm {
 
             internal int Id;
             internal float Rate;
-            internal int Channels;
-            internal int Bits;
-            internal int Length;
+            internal int ChunkIndex;
+            internal int TotalLength;
+            internal int ChunkLength;
             internal SampleMode Format;
             internal SampleBlock Block;
 
