@@ -14,11 +14,11 @@ sealed class WiimoteManager
 	private WiimoteEventHandler wiimoteAdded;
 	private WiimoteEventHandler wiimoteRemoved;
 	private WiimoteEventHandler wiimoteChanged;
-	protected Version firmwareVersion;
+	protected Version serverVersion;
 	protected Control syncControl = null;
 	protected WiimoteCollection wiimotes;
 	protected ObjectChannel pipe;
-	protected uint deviceHandle = 0;
+	protected uint serverProcessHandle = 0;
 	protected int nextId = 1;
 	protected Dictionary<string, int> idsByName = new Dictionary<string, int>();
 	protected List<int> connectedIds = new List<int>();
@@ -144,7 +144,7 @@ sealed class WiimoteManager
 		// Handlers are attached before connecting, so a connected event or an early message cannot
 		// arrive before they are in place.
 		pipe.AddObjectReceivedHandler(new ObjectChannel.ObjectReceivedHandler(this.HandlePipeMessage));
-		pipe.AddConnected(new PipeClient.ConnectedHandler(this.HandleReady));
+		pipe.AddConnected(new PipeClient.ConnectedHandler(this.HandleConnected));
 		pipe.AddDisconnected(new PipeClient.DisconnectedHandler(this.HandleDisconnect));
 		bool init = pipe.Connect(test);
 		if (!init)
@@ -309,12 +309,12 @@ sealed class WiimoteManager
 		{
 			WiimotesData.VersionMessage versionData = (WiimotesData.VersionMessage)data;
 
-			// The device handle comes from the version message. LoadSample needs it to be nonzero
-			// for global uploads.
-			this.deviceHandle = versionData.ProcessHandle;
+			// The server's process handle comes from the version message. LoadSample needs it to be
+			// nonzero for global uploads.
+			this.serverProcessHandle = versionData.ProcessHandle;
 			// The four message fields become major, minor, build and revision, in that order.
-			this.firmwareVersion = new Version(versionData.Major, versionData.Minor, versionData.Build, versionData.Revision);
-			this.GetWiimotes().HandleFirmwareInfo(versionData);
+			this.serverVersion = new Version(versionData.Major, versionData.Minor, versionData.Build, versionData.Revision);
+			this.GetWiimotes().HandleVersion(versionData);
 
 			this.RaiseVersionReceived();
 		}
@@ -346,33 +346,33 @@ sealed class WiimoteManager
 	/// Processes the established server connection.
 	/// </summary>
 	/// <param name="client">Sender of the message.</param>
-	protected void HandleReady(PipeClient client)
+	protected void HandleConnected(PipeClient client)
 	{
 		this.RaiseConnected();
 	}
 
 	protected void ResetState()
 	{
-		this.deviceHandle = 0;
+		this.serverProcessHandle = 0;
 		this.nextId = 1;
 		this.idsByName.Clear();
 		// A newly made delegate removes the one added in Connect, because delegates compare equal
 		// by target and method. This lets Connect attach them again without doubling them.
 		pipe.RemoveObjectReceivedHandler(new ObjectChannel.ObjectReceivedHandler(this.HandlePipeMessage));
-		pipe.RemoveConnected(new PipeClient.ConnectedHandler(this.HandleReady));
+		pipe.RemoveConnected(new PipeClient.ConnectedHandler(this.HandleConnected));
 		pipe.RemoveDisconnected(new PipeClient.DisconnectedHandler(this.HandleDisconnect));
 
 		// Takes a snapshot of the values first, because HandleWiimoteRemoved deletes entries from
 		// the dictionary that is being walked. Each removal still raises the removed event and
 		// takes the ID out of connectedIds.
-		List<WiimoteInfo> tmp = new List<WiimoteInfo>(wiimotes.Values);
+		List<WiimoteInfo> snapshot = new List<WiimoteInfo>(wiimotes.Values);
 		// do individual notification...
-		WiimotesData.WiimoteRemoved x;
-		foreach (WiimoteInfo info in tmp)
+		WiimotesData.WiimoteRemoved removal;
+		foreach (WiimoteInfo info in snapshot)
 		{
-			x = new WiimotesData.WiimoteRemoved();
-			x.ID = info.ID;
-			this.wiimotes.HandleWiimoteRemoved(x);
+			removal = new WiimotesData.WiimoteRemoved();
+			removal.ID = info.ID;
+			this.wiimotes.HandleWiimoteRemoved(removal);
 		}
 	}
 
@@ -555,10 +555,10 @@ sealed class WiimoteManager
 
 	internal bool RemoveByName(string key)
 	{
-		int tmpSoundIndex;
-		if (this.idsByName.TryGetValue(key, out tmpSoundIndex))
+		int soundIndex;
+		if (this.idsByName.TryGetValue(key, out soundIndex))
 		{
-			this.SendRemoveSound(tmpSoundIndex);
+			this.SendRemoveSound(soundIndex);
 			this.idsByName.Remove(key);
 			return true;
 		}
@@ -567,26 +567,27 @@ sealed class WiimoteManager
 	}
 
 	/// <summary>
-	/// Returns false without uploading when uploadGlobal is set but no device handle has arrived
+	/// Returns false without uploading when uploadGlobal is set but no process handle has arrived
 	/// yet, when the key already has an index, or when the unmanaged buffer cannot be allocated. A
 	/// key that already exists keeps its old sample; remove it first with RemoveByName to replace
 	/// it.
 	/// </summary>
 	internal bool LoadSample(string key, Stream stream, WiimotesData.SampleMode sampleMode, float sampleRate, bool uploadGlobal)
 	{
-		// A global upload needs the device handle, which arrives only with the version message.
-		if (uploadGlobal && this.deviceHandle == 0)
+		// A global upload needs the server's process handle, which arrives only with the version
+		// message.
+		if (uploadGlobal && this.serverProcessHandle == 0)
 		{
 			return false;
 		}
 
-		int tmpSoundIndex;
-		if (!this.idsByName.TryGetValue(key, out tmpSoundIndex))
+		int soundIndex;
+		if (!this.idsByName.TryGetValue(key, out soundIndex))
 		{
 			// Indices start at 1 and only grow until ResetState; the key is registered before the
 			// upload, so it stays registered even if the upload below returns false.
-			tmpSoundIndex = this.nextId++;
-			this.idsByName.Add(key, tmpSoundIndex);
+			soundIndex = this.nextId++;
+			this.idsByName.Add(key, soundIndex);
 
 			// The stream must be seekable, because it is rewound here and its Length is read.
 			stream.Position = 0;
@@ -597,7 +598,7 @@ sealed class WiimoteManager
 			if (uploadGlobal)
 			{
 				NativeBuffer memAlloc;
-				using (memAlloc = new NativeBuffer(this.deviceHandle))
+				using (memAlloc = new NativeBuffer(this.serverProcessHandle))
 				{
 					byte[] wavBuffer = new byte[stream.Length];
 					stream.Read(wavBuffer, 0, (int)stream.Length);
@@ -611,26 +612,26 @@ sealed class WiimoteManager
 					// service receives is already filled.
 					memAlloc.Shrink(wavPointer);
 
-					this.SendAudioData(tmpSoundIndex, sampleMode, sampleRate, (int)stream.Length, wavPointer);
+					this.SendAudioData(soundIndex, sampleMode, sampleRate, (int)stream.Length, wavPointer);
 					return true;
 				}
 			}
 
 			// Send the sample in chunks of 512 bytes
 			stream.Position = 0;
-			byte[] stt = new byte[512];
+			byte[] chunk = new byte[512];
 			int i = 0;
-			int rd = 512;
+			int read = 512;
 			// Keeps reading while each read fills all 512 bytes, and every pass sends one chunk,
 			// including the last short or empty read. For example, 1100 bytes reads 512, 512 and
 			// 76 and sends chunks 0, 1 and 2. 1024 bytes reads 512, 512 and 0 and also sends three
 			// chunks; the last one still holds the previous bytes in the buffer.
-			while (rd == 512)
+			while (read == 512)
 			{
-				rd = stream.Read(stt, 0, 512);
+				read = stream.Read(chunk, 0, 512);
 				// The chunk index i and the full stream length travel with every chunk, so the
 				// receiver can place each block and tell how much of the total has arrived.
-				this.SendAudioChunk(tmpSoundIndex, sampleMode, sampleRate, i, (int)stream.Length, stt);
+				this.SendAudioChunk(soundIndex, sampleMode, sampleRate, i, (int)stream.Length, chunk);
 				++i;
 			}
 			return true;
@@ -675,14 +676,14 @@ sealed class WiimoteManager
 		return connectedIds;
 	}
 
-	internal Version GetFirmwareVersion()
+	internal Version GetServerVersion()
 	{
 		// Before any version message arrives, this returns 0.0 instead of null.
-		if (firmwareVersion == null)
+		if (serverVersion == null)
 		{
 			return new Version();
 		}
-		return firmwareVersion;
+		return serverVersion;
 	}
 
 	#region WiimoteCollection Class
@@ -746,7 +747,7 @@ sealed class WiimoteManager
 		/// Receives the version message.
 		/// </summary>
 		/// <param name="data">Version message</param>
-		internal void HandleFirmwareInfo(WiimotesData.VersionMessage data)
+		internal void HandleVersion(WiimotesData.VersionMessage data)
 		{
 		}
 

@@ -380,7 +380,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
         /// <summary>Gets a value indicating whether this instance is connected to the server.</summary>
         public bool IsConnected { get { return this.manager.IsConnected(); } }
         /// <summary>Gets the version of the server.</summary>
-        public Version ServerVersion { get { return this.manager.GetFirmwareVersion(); } }
+        public Version ServerVersion { get { return this.manager.GetServerVersion(); } }
         #endregion
 
         /// <summary>
