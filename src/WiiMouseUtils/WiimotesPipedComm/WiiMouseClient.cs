@@ -275,7 +275,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
             // The cast relies on ChannelMode and WaveFile.ChannelMixMode having the same numeric
             // values (Left = 0, Right = 1, Mix = 2). Reordering either enum changes which channel
             // is used.
-            return HexStreamCodec.DecodeBytes(data, bufferSize, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
+            return PcmConverter.DecodeBytes(data, bufferSize, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
         }
         /// <summary>
         /// Converts WAVE audio file data to a 4-bit signed PCM stream.
@@ -289,7 +289,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
         {
             // This is the same path as the 8-bit conversion but ends in 4-bit output. It uses the
             // same enum cast and must keep the same value order.
-            return HexStreamCodec.DecodeNibbleBytes(data, bufferSize, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
+            return PcmConverter.DecodeNibbleBytes(data, bufferSize, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
         }
         /// <summary>
         /// Converts WAVE audio file data from the specified stream to an 8-bit signed PCM stream.
@@ -302,7 +302,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
         /// <returns>A stream with the converted PCM data.</returns>
         public static MemoryStream ConvertWaveFileTo8BitSignedPCM(Stream streamIn, int bufferSize, bool disposeStreamIn, ChannelMode mixMode, out uint sampleRate)
         {
-            return HexStreamCodec.DecodeStream(streamIn, bufferSize, disposeStreamIn, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
+            return PcmConverter.DecodeStream(streamIn, bufferSize, disposeStreamIn, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
         }
         /// <summary>
         /// Converts WAVE audio file data from the specified stream to a 4-bit signed PCM stream.
@@ -315,7 +315,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
         /// <returns>A stream with the converted PCM data.</returns>
         public static MemoryStream ConvertWaveFileTo4BitSignedPCM(Stream streamIn, int bufferSize, bool disposeStreamIn, ChannelMode mixMode, out uint sampleRate)
         {
-            return HexStreamCodec.DecodeNibbleStream(streamIn, bufferSize, disposeStreamIn, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
+            return PcmConverter.DecodeNibbleStream(streamIn, bufferSize, disposeStreamIn, (WaveFile.ChannelMixMode)mixMode, out sampleRate);
         }
         /// <summary>
         /// Converts 8-bit signed PCM stream binary data to a 4-bit signed PCM stream.
@@ -328,7 +328,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
         {
             // Each 4-bit output sample comes from one 8-bit input sample, so the output holds half
             // as many bytes as the input, rounded as PackNibbles does.
-            HexStreamCodec.PackNibbles(streamIn, streamOut, bufferSize, disposeStreamIn);
+            PcmConverter.PackNibbles(streamIn, streamOut, bufferSize, disposeStreamIn);
         }
         /// <summary>
         /// Converts 8-bit signed PCM binary data to a 4-bit signed PCM stream.
@@ -337,7 +337,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
         /// <returns>A stream with the converted PCM data.</returns>
         public static MemoryStream Convert8BitSignedPCMTo4BitSignedPCM(byte[] lbData)
         {
-            return HexStreamCodec.PackBytes(lbData);
+            return PcmConverter.PackBytes(lbData);
         }
         /// <summary>
         /// Converts 8-bit signed PCM stream binary data to a 4-bit signed PCM stream.
@@ -348,7 +348,7 @@ namespace WiiMouseUtils.WiimotesPipedComm
         /// <returns>A stream with the converted PCM data.</returns>
         public static MemoryStream Convert8BitSignedPCMTo4BitSignedPCM(Stream streamIn, int bufferSize, bool disposeStreamIn)
         {
-            return HexStreamCodec.PackStream(streamIn, bufferSize, disposeStreamIn);
+            return PcmConverter.PackStream(streamIn, bufferSize, disposeStreamIn);
         }
         /// <summary>
         /// Draws the specified Wiimote on the specified graphics context and rectangle.

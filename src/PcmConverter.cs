@@ -1,10 +1,10 @@
 using System.IO;
 using WaveFiles;
 
-internal sealed class HexStreamCodec
+internal sealed class PcmConverter
 {
     
-    public HexStreamCodec()
+    public PcmConverter()
     {
     }
     
@@ -54,7 +54,7 @@ internal sealed class HexStreamCodec
     internal static MemoryStream PackBytes(byte[] data)
     {
         MemoryStream source = new MemoryStream(data);
-        return HexStreamCodec.PackStream(source, 512, true);
+        return PcmConverter.PackStream(source, 512, true);
     }
     
     internal static MemoryStream PackStream(Stream source, int bufferSize, bool disposeSource)
@@ -63,7 +63,7 @@ internal sealed class HexStreamCodec
         // position, not the start.
         MemoryStream result = new MemoryStream(((int)(((source.Length - source.Position) 
                             / 2L))));
-        HexStreamCodec.PackNibbles(source, result, bufferSize, disposeSource);
+        PcmConverter.PackNibbles(source, result, bufferSize, disposeSource);
         // Rewound so the caller can read the result at once.
         result.Seek(0L, SeekOrigin.Begin);
         return result;
@@ -72,13 +72,13 @@ internal sealed class HexStreamCodec
     internal static MemoryStream DecodeBytes(byte[] data, int count, WaveFile.ChannelMixMode mode, out uint header)
     {
         MemoryStream source = new MemoryStream(data);
-        return HexStreamCodec.DecodeStream(source, count, true, mode, out header);
+        return PcmConverter.DecodeStream(source, count, true, mode, out header);
     }
     
     internal static MemoryStream DecodeNibbleBytes(byte[] data, int count, WaveFile.ChannelMixMode mode, out uint header)
     {
         MemoryStream source = new MemoryStream(data);
-        return HexStreamCodec.DecodeNibbleStream(source, count, true, mode, out header);
+        return PcmConverter.DecodeNibbleStream(source, count, true, mode, out header);
     }
     
     internal static MemoryStream DecodeStream(Stream source, int count, bool disposeSource, WaveFile.ChannelMixMode mode, out uint header)
