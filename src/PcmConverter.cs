@@ -1,12 +1,8 @@
 using System.IO;
 using WaveFiles;
 
-internal sealed class PcmConverter
+internal static class PcmConverter
 {
-    
-    public PcmConverter()
-    {
-    }
     
     /// <summary>
     /// Keeps the high nibble of each input byte and packs two into one output byte. Example: 0xA3,
@@ -69,30 +65,30 @@ internal sealed class PcmConverter
         return result;
     }
     
-    internal static MemoryStream DecodeBytes(byte[] data, int count, WaveFile.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeBytes(byte[] data, int bufferSize, WaveFile.ChannelMixMode mode, out uint sampleRate)
     {
         MemoryStream source = new MemoryStream(data);
-        return PcmConverter.DecodeStream(source, count, true, mode, out header);
+        return PcmConverter.DecodeStream(source, bufferSize, true, mode, out sampleRate);
     }
     
-    internal static MemoryStream DecodeNibbleBytes(byte[] data, int count, WaveFile.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeNibbleBytes(byte[] data, int bufferSize, WaveFile.ChannelMixMode mode, out uint sampleRate)
     {
         MemoryStream source = new MemoryStream(data);
-        return PcmConverter.DecodeNibbleStream(source, count, true, mode, out header);
+        return PcmConverter.DecodeNibbleStream(source, bufferSize, true, mode, out sampleRate);
     }
     
-    internal static MemoryStream DecodeStream(Stream source, int count, bool disposeSource, WaveFile.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeStream(Stream source, int bufferSize, bool disposeSource, WaveFile.ChannelMixMode mode, out uint sampleRate)
     {
         try
         {
             WaveFile reader = new WaveFile(source);
-            header = reader.ReadHeader();
+            sampleRate = reader.ReadHeader();
             MemoryStream result = new MemoryStream(((int)(reader.GetSampleCount())));
             int[] values = null;
             int read;
             do
             {
-                read = reader.ReadSamples(count, ref values, mode);
+                read = reader.ReadSamples(bufferSize, ref values, mode);
                 
                 for (
                 int index = 0; (index < read); index++)
@@ -101,7 +97,7 @@ internal sealed class PcmConverter
                     result.WriteByte(((byte)((values[index] >> 24))));
                 }
             }
-            while ((read == count));
+            while ((read == bufferSize));
             result.Seek(0L, SeekOrigin.Begin);
             return result;
         }
@@ -115,31 +111,31 @@ internal sealed class PcmConverter
         }
     }
     
-    internal static MemoryStream DecodeNibbleStream(Stream source, int count, bool disposeSource, WaveFile.ChannelMixMode mode, out uint header)
+    internal static MemoryStream DecodeNibbleStream(Stream source, int bufferSize, bool disposeSource, WaveFile.ChannelMixMode mode, out uint sampleRate)
     {
         try
         {
             WaveFile reader = new WaveFile(source);
-            header = reader.ReadHeader();
+            sampleRate = reader.ReadHeader();
             MemoryStream result = new MemoryStream((((int)(reader.GetSampleCount())) / 2));
             int[] values = null;
             int read;
             do
             {
-                read = reader.ReadSamples(count, ref values, mode);
+                read = reader.ReadSamples(bufferSize, ref values, mode);
                 
                 for (
                 int index = 0; (index < read); index = (index + 2))
                 {
                     // Takes the top nibble of two successive values to form one byte; with an odd
                     // read count the last value is paired with zero.
-                    result.WriteByte(((byte)((((byte)(((values[index] >> 24) 
-                                    & 240))) | ((byte)((((((index + 1) < read) ? values[(index + 1)] : 0) 
+                    result.WriteByte(((byte)((((values[index] >> 24) 
+                                    & 240) | (((((index + 1) < read) ? values[(index + 1)] : 0) 
                                     >> 28) 
-                                    & 15)))))));
+                                    & 15)))));
                 }
             }
-            while ((read == count));
+            while ((read == bufferSize));
             result.Seek(0L, SeekOrigin.Begin);
             return result;
         }
