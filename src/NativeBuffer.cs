@@ -23,7 +23,7 @@ internal sealed class NativeBuffer : IDisposable
     /// <summary>
     /// Returns a block of the given size in the process, or IntPtr.Zero when it cannot be had.
     /// </summary>
-    internal IntPtr Memory(uint size)
+    internal IntPtr Allocate(uint size)
     {
         IntPtr block = NativeMethods.VirtualAllocEx(process, IntPtr.Zero, new UIntPtr(size), MEM_COMMIT | MEM_RESERVE, PAGE_READWRITE);
         if (block != IntPtr.Zero)
@@ -42,7 +42,7 @@ internal sealed class NativeBuffer : IDisposable
     /// <summary>
     /// Gives up the hold on the block, so that Dispose leaves it to whoever receives its pointer.
     /// </summary>
-    internal void Shrink(IntPtr block)
+    internal void Detach(IntPtr block)
     {
         blocks.Remove(block);
     }

@@ -602,15 +602,15 @@ sealed class WiimoteManager
 				{
 					byte[] wavBuffer = new byte[stream.Length];
 					stream.Read(wavBuffer, 0, (int)stream.Length);
-					IntPtr wavPointer = memAlloc.Memory(((uint)stream.Length));
+					IntPtr wavPointer = memAlloc.Allocate(((uint)stream.Length));
 					if (wavPointer == IntPtr.Zero)
 					{
 						return false;
 					}
 					memAlloc.CopyToUnmanaged(wavPointer, wavBuffer);
-					// Shrink runs after the copy and before the pointer is sent, so the block the
+					// Detach runs after the copy and before the pointer is sent, so the block the
 					// service receives is already filled.
-					memAlloc.Shrink(wavPointer);
+					memAlloc.Detach(wavPointer);
 
 					this.SendAudioData(soundIndex, sampleMode, sampleRate, (int)stream.Length, wavPointer);
 					return true;
