@@ -300,22 +300,22 @@ internal static class MathHelper
 		return Math.Abs(value);
 	}
 
-	internal static float ChooseWithinTolerance(float num1, float num2, float num3)
+	internal static float ChooseWithinTolerance(float value, float target, float tolerance)
 	{
-		if (!(num3 > MathHelper.Absolute(num1 - num2)))
+		if (!(tolerance > MathHelper.Absolute(value - target)))
 		{
-			return num1;
+			return value;
 		}
-		return num2;
+		return target;
 	}
 
-	internal static float SelectIfNearlyEqual(float num1, float num2)
+	internal static float SelectIfNearlyEqual(float value, float target)
 	{
-		if (!(1.19209286E-07f * 4 > MathHelper.Absolute(num1 - num2)))
+		if (!(1.19209286E-07f * 4 > MathHelper.Absolute(value - target)))
 		{
-			return num1;
+			return value;
 		}
-		return num2;
+		return target;
 	}
 
 	internal static float Sine(float angle)

@@ -359,19 +359,20 @@ namespace Math3D
             return (mfX * mfX) + (mfY * mfY) + (mfZ * mfZ) + (mfW * mfW);
         }
         /// <summary>
-        /// Each component goes through MathHelper.ChooseWithinTolerance with 0 and max.
+        /// Each component goes through MathHelper.ChooseWithinTolerance with 0 and tolerance, so a
+        /// component closer to 0 than tolerance becomes 0.
         /// </summary>
-        internal void ClampComponents(float max)
+        internal void ZeroComponentsWithin(float tolerance)
         {
-            mfX = MathHelper.ChooseWithinTolerance(mfX, 0, max);
-            mfY = MathHelper.ChooseWithinTolerance(mfY, 0, max);
-            mfZ = MathHelper.ChooseWithinTolerance(mfZ, 0, max);
-            mfW = MathHelper.ChooseWithinTolerance(mfW, 0, max);
+            mfX = MathHelper.ChooseWithinTolerance(mfX, 0, tolerance);
+            mfY = MathHelper.ChooseWithinTolerance(mfY, 0, tolerance);
+            mfZ = MathHelper.ChooseWithinTolerance(mfZ, 0, tolerance);
+            mfW = MathHelper.ChooseWithinTolerance(mfW, 0, tolerance);
         }
         /// <summary>
         /// Each component goes through MathHelper.SelectIfNearlyEqual with 0.
         /// </summary>
-        internal void ClampComponentsNonNegative()
+        internal void ZeroNearlyZeroComponents()
         {
             mfX = MathHelper.SelectIfNearlyEqual(mfX, 0);
             mfY = MathHelper.SelectIfNearlyEqual(mfY, 0);
