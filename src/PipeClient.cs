@@ -366,11 +366,11 @@ internal class PipeClient
 
 	protected Thread WorkerThread;
 
-	internal PipeClient(string path, int rlength, Control ctrl_for_invoke)
+	internal PipeClient(string pipeName, int bufferSize, Control syncControl)
 	{
-		BufferSize = rlength + 4;
-		PipeName = path;
-		SyncControl = ctrl_for_invoke;
+		BufferSize = bufferSize + 4;
+		PipeName = pipeName;
+		SyncControl = syncControl;
 	}
 
 	[MethodImpl(MethodImplOptions.Synchronized)]
@@ -484,21 +484,21 @@ internal class PipeClient
 			{
 				while (true)
 				{
-					bool flag;
-					byte[] array;
+					bool read;
+					byte[] report;
 					try
 					{
-						flag = connection.ReadReport(out array);
+						read = connection.ReadReport(out report);
 					}
 					catch
 					{
 						break;
 					}
-					if (!flag)
+					if (!read)
 					{
 						break;
 					}
-					this.OnDataReceived(array, array.Length);
+					this.OnDataReceived(report, report.Length);
 				}
 			}
 			finally
