@@ -406,7 +406,7 @@ namespace WiiMouseUtils.WiimotesPipedComm {
             /// </summary>
             internal static object ToObject(Matrix4F mat, Type type)
             {
-                IntPtr p = MarshalHelper.MarshalObjectToIntPtr((object)mat);
+                IntPtr p = MarshalHelper.MarshalObjectToIntPtr(mat);
                 object obj = MarshalHelper.MarshalIntPtrToObject(p, type);
                 Marshal.FreeHGlobal(p);
                 return obj;
