@@ -303,16 +303,16 @@ internal sealed class TypeRegistry
 
 internal static class StreamCipher
 {
-    public static byte[] ApplyCipher(byte[] header, byte[] data)
+    public static byte[] ApplyCipher(byte[] keyBytes, byte[] data)
     {
-        byte key = header[1];
+        byte key = keyBytes[1];
         int length = data.Length;
         // The starting feedback byte mixes the buffer length with the key, so the same data at a
         // different length gives different output.
         byte previous = ((byte)(((length + 11) 
                         ^ (key + 7))));
-        uint state = ((header[0] 
-                    | ((uint)(header[2]) << 8)) 
+        uint state = ((keyBytes[0] 
+                    | ((uint)(keyBytes[2]) << 8)) 
                     + ((uint)(previous) << 3));
         ushort random = 0;
         for (int index = 0; (index < length); index++)
